@@ -65,14 +65,11 @@ namespace UnityEngine
             List<MonoBehaviour> current = behaviours.ToList();
             foreach (MonoBehaviour b in current)
             {
-                if (b.gameObject.activeInHierarchy)
+                if (!b.started && b.gameObject.activeInHierarchy)
                 {
                     WakeUp(b);
-                    if (!b.started)
-                    {
-                        b.started = true;
-                        Send(b, Start);
-                    }
+                    b.started = true;
+                    Send(b, Start);
                 }
             }
             SendAll(current, FixedUpdate);
@@ -100,7 +97,7 @@ namespace UnityEngine
             if (component is MonoBehaviour b)
             {
                 behaviours.Add(b);
-                if (b.gameObject.activeInHierarchy)
+                if (!b.started && b.gameObject.activeInHierarchy)
                 {
                     WakeUp(b);
                 }
@@ -221,33 +218,37 @@ namespace UnityEngine
 
         /// <summary>
         /// A script's message methods, private ones included, looked up once per type; a method
-        /// declared on a derived type hides the base's.
+        /// declared on a derived type hides the base's. Each script binds them once.
         /// </summary>
-        private static MethodInfo Message(MonoBehaviour b, int message)
+        private static Action Message(MonoBehaviour b, int message)
         {
-            Type type = b.GetType();
-            if (!messages.TryGetValue(type, out MethodInfo[] found))
+            if (b.messages == null)
             {
-                found = messageNames.Select((name) =>
+                Type type = b.GetType();
+                if (!messages.TryGetValue(type, out MethodInfo[] found))
                 {
-                    for (Type t = type; t != typeof(MonoBehaviour); t = t.BaseType)
+                    found = messageNames.Select((name) =>
                     {
-                        MethodInfo m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, Type.EmptyTypes);
-                        if (m != null)
+                        for (Type t = type; t != typeof(MonoBehaviour); t = t.BaseType)
                         {
-                            return m;
+                            MethodInfo m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, Type.EmptyTypes);
+                            if (m != null)
+                            {
+                                return m;
+                            }
                         }
-                    }
-                    return null;
-                }).ToArray();
-                messages[type] = found;
+                        return null;
+                    }).ToArray();
+                    messages[type] = found;
+                }
+                b.messages = found.Select((m) => m?.CreateDelegate<Action>(b)).ToArray();
             }
-            return found[message];
+            return b.messages[message];
         }
 
         private static void Send(MonoBehaviour b, int message)
         {
-            Message(b, message)?.Invoke(b, BindingFlags.DoNotWrapExceptions, null, null, null);
+            Message(b, message)?.Invoke();
         }
 
         private static void SendAll(List<MonoBehaviour> current, int message)

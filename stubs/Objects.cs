@@ -112,6 +112,7 @@ namespace UnityEngine
     {
         internal bool awoken;
         internal bool started;
+        internal Action[] messages;
     }
 
     public class Transform : Component
