@@ -86,9 +86,10 @@ public class GridManager : MonoBehaviour
         {
             mouseFocus = true;
             FocusCursor.gameObject.SetActive(true);
-            // mouseTile is null until the pointer first reaches a tile, so this line needs a
-            // hovered tile.
-            FocusCursor.position = mouseTile.transform.position - Vector3.forward;
+            if (mouseTile != null)
+            {
+                FocusCursor.position = mouseTile.transform.position - Vector3.forward;
+            }
         }
         if (Input.GetKeyUp(KeyCode.LeftShift))
         {
