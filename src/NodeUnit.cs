@@ -81,6 +81,7 @@ public abstract class NodeUnit : MonoBehaviour
     public void ClearOwner()
     {
         Owner = null;
+        Interloper = null;
         UpdateColor(Color.white);
     }
 
