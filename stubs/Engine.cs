@@ -76,13 +76,13 @@ namespace UnityEngine
             MovePointer(current);
             SendAll(current, Update);
 
-            foreach (GameObject obj in doomed.Distinct().ToList())
+            HashSet<GameObject> gone = doomed.SelectMany(Tree).ToHashSet();
+            foreach (GameObject obj in doomed)
             {
                 obj.transform.parent = null;
-                HashSet<GameObject> gone = Tree(obj).ToHashSet();
-                Objects.RemoveAll(gone.Contains);
-                behaviours.RemoveAll((b) => gone.Contains(b.gameObject));
             }
+            Objects.RemoveAll(gone.Contains);
+            behaviours.RemoveAll((b) => gone.Contains(b.gameObject));
             doomed.Clear();
             Input.EndFrame();
         }
@@ -97,7 +97,7 @@ namespace UnityEngine
             if (component is MonoBehaviour b)
             {
                 behaviours.Add(b);
-                if (!b.started && b.gameObject.activeInHierarchy)
+                if (b.gameObject.activeInHierarchy)
                 {
                     WakeUp(b);
                 }
