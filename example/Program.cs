@@ -31,10 +31,10 @@ public static class Program
     {
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         string command = words.Length > 0 ? words[0] : "";
-        List<Button> buttons = Engine.LiveObjects().Select((o) => o.GetComponent<Button>()).Where((b) => b != null).ToList();
-        if (command == "button" && words.Length == 2 && int.TryParse(words[1], out int n) && n >= 0 && n < buttons.Count)
+        if (command == "button" && words.Length == 2 && int.TryParse(words[1], out int n)
+            && Engine.LiveObjects().Select((o) => o.GetComponent<Button>()).Where((b) => b != null).ElementAtOrDefault(n) is Button button)
         {
-            buttons[n].onClick.Invoke();
+            button.onClick.Invoke();
             Engine.Frame();
         }
         else if (command == "point" && words.Length == 3 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
@@ -77,7 +77,7 @@ public static class Program
     /// </summary>
     private static void Show(TextWriter output)
     {
-        List<GameObject> live = Engine.LiveObjects().ToList();
+        List<GameObject> live = Engine.LiveObjects();
         output.WriteLine("Camera " + Format(live.First((o) => o.name == "Camera").transform.position));
         foreach (GameObject o in live)
         {

@@ -54,7 +54,7 @@ namespace UnityEngine
             return new GameObject(name) { prefab = true };
         }
 
-        public static IEnumerable<GameObject> LiveObjects()
+        public static List<GameObject> LiveObjects()
         {
             return Objects.Where((o) => o.activeInHierarchy).ToList();
         }
