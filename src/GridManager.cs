@@ -129,9 +129,9 @@ public class GridManager : MonoBehaviour
         }
     }
 
-    public void OnColorPicked(int col)
+    public void OnColorPicked(int colorIndex)
     {
-        PlayerColor = col;
+        PlayerColor = colorIndex;
         Tutorial.gameObject.SetActive(true);
         Menu.gameObject.SetActive(false);
         Camera.Movable = true;
@@ -300,11 +300,11 @@ public class GridManager : MonoBehaviour
         // unit forward.
         GameObject unit = Instantiate(unitPrefab, tiles[x, y].transform.position + Vector3.forward * -2, Quaternion.identity);
         unit.transform.parent = transform;
-        NodeUnit unitUnit = unit.GetComponent<NodeUnit>();
-        unitUnit.PlaceTile = tiles[x, y];
-        units.Add(unitUnit);
-        unitUnit.Grid = this;
-        return unitUnit;
+        NodeUnit nodeUnit = unit.GetComponent<NodeUnit>();
+        nodeUnit.PlaceTile = tiles[x, y];
+        units.Add(nodeUnit);
+        nodeUnit.Grid = this;
+        return nodeUnit;
     }
 
     private void SpawnTiles()
@@ -491,12 +491,12 @@ public class GridManager : MonoBehaviour
 
         // The network must be registered before placing vertices, since TryPlaceVertex checks the
         // other networks.
-        Network netObj = Instantiate(NetworkPrefab, tiles[x, y].transform.position, Quaternion.identity).GetComponent<Network>();
-        netObj.Grid = this;
-        networks.Add(netObj);
+        Network network = Instantiate(NetworkPrefab, tiles[x, y].transform.position, Quaternion.identity).GetComponent<Network>();
+        network.Grid = this;
+        networks.Add(network);
 
-        netObj.Col = col;
-        netObj.PlaceRootVertex(tiles[x, y]);
+        network.Col = col;
+        network.PlaceRootVertex(tiles[x, y]);
 
         if (basicNet)
         {
@@ -523,16 +523,16 @@ public class GridManager : MonoBehaviour
             // last, so each vertex links to the previous one.
             foreach(Vector2Int b in basic)
             {
-                netObj.TryPlaceVertex(tiles[x + b.x, y + b.y], false);
+                network.TryPlaceVertex(tiles[x + b.x, y + b.y], false);
             }
         }
 
         // The base is spawned after the root vertex, so ForceOwner takes the owner directly.
-        NodeUnit bob = SpawnUnit(BasePrefab, x, y);
-        bob.Energy = 40;
-        bob.ForceOwner(netObj);
+        NodeUnit baseUnit = SpawnUnit(BasePrefab, x, y);
+        baseUnit.Energy = 40;
+        baseUnit.ForceOwner(network);
 
-        return netObj;
+        return network;
     }
 
     private void SpawnExtension(Network network, Tile from, Tile to)
