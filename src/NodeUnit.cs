@@ -34,7 +34,7 @@ public abstract class NodeUnit : MonoBehaviour
     void FixedUpdate()
     {
         float rate = 1.0f;
-        float pp = 5.0f;
+        float drainFactor = 5.0f;
         float threshold = 0.1f;
         if (Interloper != null)
         {
@@ -50,7 +50,7 @@ public abstract class NodeUnit : MonoBehaviour
             // the unit loses five times that, e.g. 0.02 paid drains 0.1.
             if (Interloper.TryDrawBuildEnergy(energyAmount, PlaceTile))
             {
-                Energy -= energyAmount * pp;
+                Energy -= energyAmount * drainFactor;
                 gotPayed = true;
             }
 
