@@ -36,7 +36,7 @@ public class Network : MonoBehaviour
     {
         // Each unit's fill ratio moves toward the network average, so energy flows from fuller
         // units to emptier ones; the 0.2 avoids dividing by zero.
-        List<float> rates = units.Select((unit) => (unit.Energy) / ((unit.Capacity() + 0.2f))).ToList();
+        List<float> rates = units.Select((unit) => unit.Energy / (unit.Capacity() + 0.2f)).ToList();
         // With no units, Count is 0 and avg is NaN, but the loop below then does nothing.
         float avg = rates.Sum()/rates.Count;
 
@@ -50,7 +50,7 @@ public class Network : MonoBehaviour
 
     public bool TileInNetwork(Tile t)
     {
-        return TileInNetwork(t, out int i);
+        return TileInNetwork(t, out _);
     }
 
     public bool TileInNetwork(Tile t, out int index)
@@ -172,8 +172,8 @@ public class Network : MonoBehaviour
                     if (current == links[j].Item2)
                     {
                         fringe.Add(links[j].Item3);
-                        TileInNetwork(links[j].Item3, out int Item);
-                        affectedVertices.Add(Item);
+                        TileInNetwork(links[j].Item3, out int childIndex);
+                        affectedVertices.Add(childIndex);
                         affectedLinks.Add(j);
                     }
                 }
