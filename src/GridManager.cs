@@ -262,7 +262,7 @@ public class GridManager : MonoBehaviour
     /// Picks a point of HexCircle(r) and adds a random cell of the filled disc of rings 0..span,
     /// scattering placements around that ring.
     /// </summary>
-    public static Vector2Int RandomInOcculus(int r, int span)
+    public static Vector2Int RandomInAnnulus(int r, int span)
     {
         List<Vector2Int> rcircle = HexCircle(r);
         List<Vector2Int> innerCircles = new List<Vector2Int>();
@@ -388,7 +388,7 @@ public class GridManager : MonoBehaviour
                         break;
                     }
 
-                    Vector2Int pr = new Vector2Int(xr, yr) + RandomInOcculus(15, 10);
+                    Vector2Int pr = new Vector2Int(xr, yr) + RandomInAnnulus(15, 10);
                     // The network's own root tile is whitelisted so its base there does not block
                     // placing a new base nearby.
                     if (InBounds(pr.x, pr.y) && !InRangeOfUnits(pr.x, pr.y, networkSafeRange, new List<Tile> { tiles[xr, yr] }))
@@ -413,7 +413,7 @@ public class GridManager : MonoBehaviour
                             break;
                         }
 
-                        Vector2Int pr = new Vector2Int(base_t.X, base_t.Y) + RandomInOcculus(14, 4);
+                        Vector2Int pr = new Vector2Int(base_t.X, base_t.Y) + RandomInAnnulus(14, 4);
                         if (InBounds(pr.x, pr.y) && !InRangeOfUnits(pr.x, pr.y, 12f))
                         {
                             NodeUnit newResource = SpawnUnit(ResourcePrefab, pr.x, pr.y);
@@ -430,7 +430,7 @@ public class GridManager : MonoBehaviour
                             break;
                         }
 
-                        Vector2Int pr = new Vector2Int(base_t.X, base_t.Y) + RandomInOcculus(8, 3);
+                        Vector2Int pr = new Vector2Int(base_t.X, base_t.Y) + RandomInAnnulus(8, 3);
                         if (InBounds(pr.x, pr.y) && !InRangeOfUnits(pr.x, pr.y, 5f))
                         {
                             NodeUnit newWeapon = SpawnUnit(WeaponPrefab, pr.x, pr.y);
