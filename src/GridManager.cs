@@ -163,7 +163,7 @@ public class GridManager : MonoBehaviour
             FocusCursor.position = tiles[x, y].transform.position - Vector3.forward;
             // Inside 3 units of any unit the cursor is fully transparent; else it is opaque on a
             // network tile and half-transparent off it.
-            FocusCursor.GetComponent<SpriteRenderer>().color = InRangeOfUnits(x,y, 3f) ? new Color(1, 1, 1, 0) : (ReportingNetwork != null && ReportingNetwork.TileInNetwork(tiles[x, y]) ? new Color(1, 1, 1, 1) : new Color(1, 1, 1, 0.5f));
+            FocusCursor.GetComponent<SpriteRenderer>().color = InRangeOfUnits(x,y, 3f) ? new Color(1, 1, 1, 0) : (ReportingNetwork != null && ReportingNetwork.TileInNetwork(tiles[x, y]) ? Color.white : new Color(1, 1, 1, 0.5f));
         }
         
     }
